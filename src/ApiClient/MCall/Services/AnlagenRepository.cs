@@ -660,7 +660,7 @@ namespace MCall.Services
             return wert;
         }
 
-        private static List<Anlage> SortiereUndEntferneDoppelte(List<Anlage> anlagen)
+        internal static List<Anlage> SortiereUndEntferneDoppelte(List<Anlage> anlagen)
         {
             return anlagen
                 .GroupBy(a => a.Name, StringComparer.OrdinalIgnoreCase)
