@@ -1,5 +1,13 @@
+using System;
+using System.Drawing;
+using System.IO;
+using System.Linq;
+using System.Reflection;
 using System.Windows.Forms;
+using M_Tools;
 using MCall.Forms;
+using MCall.Services;
+using MCall.UI;
 using Xunit;
 
 namespace MCall.Tests
@@ -22,6 +30,206 @@ namespace MCall.Tests
                 finally
                 {
                     Intern.Schliesse(fenster);
+                }
+            }
+        }
+
+        [Fact]
+        public void StartStopSpeichern_SchreibtAnrufAlsZeileInsProtokollUndLeertDasFormular()
+        {
+            using (var platz = new Arbeitsplatz("Anna"))
+            {
+                MainForm fenster = Intern.ZeigeHauptfenster();
+                try
+                {
+                    Intern.Feld<ModernButton>(fenster, "btnStart").PerformClick();
+                    Assert.True(Intern.Feld<FloatingTimerForm>(fenster, "_floatingTimer").Visible);
+                    Intern.Feld<ComboBox>(fenster, "cmbAnlagenNr").Text = "A-100";
+                    Intern.Feld<TextBox>(fenster, "txtProblemBeschreibung").Text = "Drucker\r\ndruckt \"nichts\"; leer";
+                    Intern.Feld<ModernButton>(fenster, "btnStop").PerformClick();
+                    Assert.Null(Intern.Feld<FloatingTimerForm>(fenster, "_floatingTimer"));
+                    Assert.True(Intern.Feld<DateTimePicker>(fenster, "dtpUhrzeitBis").Enabled);
+
+                    Intern.Feld<ModernButton>(fenster, "btnSpeichern").PerformClick();
+
+                    string[] zeilen = File.ReadAllLines(platz.CsvPfad);
+                    Assert.Equal(2, zeilen.Length);
+                    Assert.StartsWith("AnlagenNr.;Datum;Uhrzeit Von;Bis;", zeilen[0]);
+                    Assert.StartsWith("A-100;" + DateTime.Now.ToString("dd.MM.yyyy") + ";", zeilen[1]);
+                    Assert.EndsWith(";Anna;;;;\"Drucker druckt \"\"nichts\"\"; leer\";;;;Nein", zeilen[1]);
+                    Assert.Equal(string.Empty, Intern.Feld<TextBox>(fenster, "txtProblemBeschreibung").Text);
+                    Assert.Equal(string.Empty, Intern.Feld<ComboBox>(fenster, "cmbAnlagenNr").Text);
+                    Assert.True(Intern.Feld<ModernButton>(fenster, "btnStart").Enabled);
+                }
+                finally
+                {
+                    Intern.Schliesse(fenster);
+                }
+            }
+        }
+
+        [Fact]
+        public void NeuerEintrag_LeertDieFelder()
+        {
+            using (new Arbeitsplatz())
+            {
+                MainForm fenster = Intern.ZeigeHauptfenster();
+                try
+                {
+                    Intern.Feld<TextBox>(fenster, "txtZusaetzlicheMA").Text = "Bert";
+                    Intern.Feld<TextBox>(fenster, "txtUrsache").Text = "Kabel";
+                    Intern.Feld<ModernButton>(fenster, "btnNeuerEintrag").PerformClick();
+                    Assert.Equal(string.Empty, Intern.Feld<TextBox>(fenster, "txtZusaetzlicheMA").Text);
+                    Assert.Equal(string.Empty, Intern.Feld<TextBox>(fenster, "txtUrsache").Text);
+                }
+                finally
+                {
+                    Intern.Schliesse(fenster);
+                }
+            }
+        }
+
+        [Fact]
+        public void Zeitmesser_ZeigtDauerHoltHauptfensterUndMerktSichDenPlatz()
+        {
+            using (new Arbeitsplatz())
+            {
+                bool geklickt = false;
+                var einstellungen = new SettingsService();
+                using (var zeitmesser = new FloatingTimerForm(DateTime.Now.AddSeconds(-65), null, () => geklickt = true, einstellungen))
+                {
+                    zeitmesser.Show();
+                    Label zeit = zeitmesser.Controls.OfType<Label>().Single();
+                    Assert.Equal("01:05", zeit.Text);
+                    zeitmesser.StartzeitSetzen(DateTime.Now.AddHours(-1).AddMinutes(-2).AddSeconds(-3));
+                    Assert.StartsWith("01:02:0", zeit.Text);
+
+                    typeof(Control).GetMethod("OnClick", BindingFlags.NonPublic | BindingFlags.Instance)
+                        .Invoke(zeit, new object[] { EventArgs.Empty });
+                    Assert.True(geklickt);
+
+                    zeitmesser.Location = new Point(300, 200);
+                    zeitmesser.ForceClose();
+                }
+                var neu = new SettingsService();
+                Assert.Equal(300, neu.FloatingTimerX);
+                Assert.Equal(200, neu.FloatingTimerY);
+            }
+        }
+
+        [Fact]
+        public void SchliessenKreuz_LegtInDenInfobereichUndOeffnenHoltZurueck()
+        {
+            using (new Arbeitsplatz())
+            {
+                MainForm fenster = Intern.ZeigeHauptfenster();
+                try
+                {
+                    fenster.Close();
+                    Application.DoEvents();
+                    Assert.False(fenster.IsDisposed);
+                    Assert.False(fenster.Visible);
+
+                    ContextMenuStrip menue = Intern.Feld<NotifyIcon>(fenster, "_notifyIcon").ContextMenuStrip;
+                    Assert.Equal(new[] { "Öffnen", "Neuer Eintrag", "Einstellungen", "Hilfe", "", "Beenden" },
+                        menue.Items.Cast<ToolStripItem>().Select(e => e.Text ?? string.Empty).ToArray());
+                    menue.Items[0].PerformClick();
+                    Assert.True(fenster.Visible);
+                }
+                finally
+                {
+                    Intern.Schliesse(fenster);
+                }
+            }
+        }
+
+        [Fact]
+        public void Fensterlage_KommtBeimNaechstenStartWiederUndWirdBeimSchliessenGemerkt()
+        {
+            using (var platz = new Arbeitsplatz())
+            {
+                platz.Einstellungen.Fensterlage = "120;90;1000;700;0";
+                MainForm fenster = Intern.ZeigeHauptfenster();
+                try
+                {
+                    Assert.Equal(new Rectangle(120, 90, 1000, 700), fenster.Bounds);
+                    fenster.Location = new Point(200, 150);
+                    fenster.Close();
+                    Assert.Equal("200;150;1000;700;0", new SettingsService().Fensterlage);
+                }
+                finally
+                {
+                    Intern.Schliesse(fenster);
+                }
+            }
+        }
+
+        [Fact]
+        public void Fensterlage_AufEinemBildschirmDerFehlt_BleibtDieVorgabe()
+        {
+            using (var platz = new Arbeitsplatz())
+            {
+                platz.Einstellungen.Fensterlage = "5000;5000;800;600;0";
+                MainForm fenster = Intern.ZeigeHauptfenster();
+                try
+                {
+                    Assert.True(Screen.PrimaryScreen.WorkingArea.Contains(fenster.Location));
+                }
+                finally
+                {
+                    Intern.Schliesse(fenster);
+                }
+            }
+        }
+
+        [Fact]
+        public void Schriftgroesse_AendertOffeneFensterUndWirdGemerkt()
+        {
+            using (new Arbeitsplatz())
+            {
+                MainForm fenster = Intern.ZeigeHauptfenster();
+                try
+                {
+                    TextBox feld = Intern.Feld<TextBox>(fenster, "txtProblemBeschreibung");
+                    float vorher = feld.Font.Size;
+                    int breite = feld.Width;
+
+                    Lesehilfe.Setze(130);
+                    Assert.Equal(vorher * 1.3f, feld.Font.Size, 2);
+                    Assert.True(feld.Width > breite);
+                    Assert.Equal(130, new SettingsService().Schriftgroesse);
+
+                    Intern.Rufe(fenster, "OnKeyDown", new KeyEventArgs(Keys.Control | Keys.Oemplus));
+                    Assert.Equal(150, Lesehilfe.Prozent);
+                    Intern.Rufe(fenster, "OnKeyDown", new KeyEventArgs(Keys.Control | Keys.D0));
+                    Assert.Equal(vorher, feld.Font.Size, 2);
+                }
+                finally
+                {
+                    Intern.Schliesse(fenster);
+                }
+            }
+        }
+
+        [Fact]
+        public void Fusszeile_ZeigtLinksUndEineNeuereVersion()
+        {
+            string datei = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "versionsabgleich.txt");
+            using (new Arbeitsplatz())
+            {
+                File.WriteAllText(datei, "Version=5.1.0\nProduktseite=https://www.herstellerseite.example/m-call\n");
+                MainForm fenster = Intern.ZeigeHauptfenster();
+                try
+                {
+                    ToolStripItemCollection eintraege = Intern.Feld<StatusStrip>(fenster, "statusStrip1").Items;
+                    Assert.True(Intern.Warte(() => eintraege.Cast<ToolStripItem>().Any(e => e.Text == "Neue Version 5.1.0" && e.Visible)));
+                    foreach (string link in new[] { "Hilfe", "Spenden", "Info" })
+                        Assert.Contains(eintraege.Cast<ToolStripItem>(), e => e.Text == link);
+                }
+                finally
+                {
+                    Intern.Schliesse(fenster);
+                    File.Delete(datei);
                 }
             }
         }

@@ -407,7 +407,7 @@ namespace MCall.Services
                 };
 
             // Datum parsen
-            if (DateTime.TryParse(fields[1], out DateTime datum))
+            if (DateTime.TryParseExact(fields[1], "dd.MM.yyyy", System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.None, out DateTime datum))
             {
                 entry.Datum = datum;
             }
