@@ -27,8 +27,7 @@ namespace MCall.Tests
             {
                 new AnlagenRepository(platz.Einstellungen).SpeichereAnlagen(Liste(
                     new Anlage("B-2"), new Anlage("A-1", "Ticket erforderlich", "Erst Ticket anlegen.")));
-                MainForm fenster = Intern.ZeigeHauptfenster();
-                try
+                Intern.MitHauptfenster(fenster =>
                 {
                     ComboBox auswahl = Intern.Feld<ComboBox>(fenster, "cmbAnlagenNr");
                     Assert.Equal(new object[] { "A-1", "B-2" }, auswahl.Items.Cast<object>().ToArray());
@@ -40,11 +39,7 @@ namespace MCall.Tests
                     auswahl.Text = "Neukunde 7";
                     Assert.False(Intern.Feld<Panel>(fenster, "pnlAnlagenHinweis").Visible);
                     Assert.Equal("Neukunde 7", auswahl.Text);
-                }
-                finally
-                {
-                    Intern.Schliesse(fenster);
-                }
+                });
             }
         }
 

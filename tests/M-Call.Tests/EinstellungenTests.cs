@@ -46,8 +46,7 @@ namespace MCall.Tests
             using (var platz = new Arbeitsplatz())
             {
                 platz.Einstellungen.StopButtonColor = "#123456";
-                MainForm fenster = Intern.ZeigeHauptfenster();
-                try
+                Intern.MitHauptfenster(fenster =>
                 {
                     Func<string, Color> mitte = name =>
                     {
@@ -63,11 +62,7 @@ namespace MCall.Tests
                     Assert.Equal(Color.FromArgb(0x12, 0x34, 0x56).ToArgb(), mitte("btnStop").ToArgb());
                     Assert.Equal(AppTheme.ButtonPrimary.ToArgb(), mitte("btnSpeichern").ToArgb());
                     Assert.Equal(AppTheme.ButtonSecondary.ToArgb(), mitte("btnNeuerEintrag").ToArgb());
-                }
-                finally
-                {
-                    Intern.Schliesse(fenster);
-                }
+                });
             }
         }
 

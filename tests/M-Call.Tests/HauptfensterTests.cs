@@ -19,18 +19,13 @@ namespace MCall.Tests
         {
             using (new Arbeitsplatz("Anna"))
             {
-                MainForm fenster = Intern.ZeigeHauptfenster();
-                try
+                Intern.MitHauptfenster(fenster =>
                 {
                     Assert.Equal("M-Call - Support Protokollierung  v5.0.0.0", fenster.Text);
                     Assert.Equal("Anna", Intern.Feld<TextBox>(fenster, "txtWerHatSupportBegonnen").Text);
                     Assert.True(Intern.Feld<NotifyIcon>(fenster, "_notifyIcon").Visible);
                     Assert.Equal("Bereit", Intern.Feld<ToolStripStatusLabel>(fenster, "lblStatus").Text);
-                }
-                finally
-                {
-                    Intern.Schliesse(fenster);
-                }
+                });
             }
         }
 
@@ -39,8 +34,7 @@ namespace MCall.Tests
         {
             using (var platz = new Arbeitsplatz("Anna"))
             {
-                MainForm fenster = Intern.ZeigeHauptfenster();
-                try
+                Intern.MitHauptfenster(fenster =>
                 {
                     Intern.Feld<ModernButton>(fenster, "btnStart").PerformClick();
                     Assert.True(Intern.Feld<FloatingTimerForm>(fenster, "_floatingTimer").Visible);
@@ -60,11 +54,7 @@ namespace MCall.Tests
                     Assert.Equal(string.Empty, Intern.Feld<TextBox>(fenster, "txtProblemBeschreibung").Text);
                     Assert.Equal(string.Empty, Intern.Feld<ComboBox>(fenster, "cmbAnlagenNr").Text);
                     Assert.True(Intern.Feld<ModernButton>(fenster, "btnStart").Enabled);
-                }
-                finally
-                {
-                    Intern.Schliesse(fenster);
-                }
+                });
             }
         }
 
@@ -73,19 +63,14 @@ namespace MCall.Tests
         {
             using (new Arbeitsplatz())
             {
-                MainForm fenster = Intern.ZeigeHauptfenster();
-                try
+                Intern.MitHauptfenster(fenster =>
                 {
                     Intern.Feld<TextBox>(fenster, "txtZusaetzlicheMA").Text = "Bert";
                     Intern.Feld<TextBox>(fenster, "txtUrsache").Text = "Kabel";
                     Intern.Feld<ModernButton>(fenster, "btnNeuerEintrag").PerformClick();
                     Assert.Equal(string.Empty, Intern.Feld<TextBox>(fenster, "txtZusaetzlicheMA").Text);
                     Assert.Equal(string.Empty, Intern.Feld<TextBox>(fenster, "txtUrsache").Text);
-                }
-                finally
-                {
-                    Intern.Schliesse(fenster);
-                }
+                });
             }
         }
 
@@ -122,8 +107,7 @@ namespace MCall.Tests
         {
             using (new Arbeitsplatz())
             {
-                MainForm fenster = Intern.ZeigeHauptfenster();
-                try
+                Intern.MitHauptfenster(fenster =>
                 {
                     fenster.Close();
                     Application.DoEvents();
@@ -135,11 +119,7 @@ namespace MCall.Tests
                         menue.Items.Cast<ToolStripItem>().Select(e => e.Text ?? string.Empty).ToArray());
                     menue.Items[0].PerformClick();
                     Assert.True(fenster.Visible);
-                }
-                finally
-                {
-                    Intern.Schliesse(fenster);
-                }
+                });
             }
         }
 
@@ -149,18 +129,13 @@ namespace MCall.Tests
             using (var platz = new Arbeitsplatz())
             {
                 platz.Einstellungen.Fensterlage = "120;90;1000;700;0";
-                MainForm fenster = Intern.ZeigeHauptfenster();
-                try
+                Intern.MitHauptfenster(fenster =>
                 {
                     Assert.Equal(new Rectangle(120, 90, 1000, 700), fenster.Bounds);
                     fenster.Location = new Point(200, 150);
                     fenster.Close();
                     Assert.Equal("200;150;1000;700;0", new SettingsService().Fensterlage);
-                }
-                finally
-                {
-                    Intern.Schliesse(fenster);
-                }
+                });
             }
         }
 
@@ -170,15 +145,10 @@ namespace MCall.Tests
             using (var platz = new Arbeitsplatz())
             {
                 platz.Einstellungen.Fensterlage = "5000;5000;800;600;0";
-                MainForm fenster = Intern.ZeigeHauptfenster();
-                try
+                Intern.MitHauptfenster(fenster =>
                 {
                     Assert.True(Screen.PrimaryScreen.WorkingArea.Contains(fenster.Location));
-                }
-                finally
-                {
-                    Intern.Schliesse(fenster);
-                }
+                });
             }
         }
 
@@ -187,8 +157,7 @@ namespace MCall.Tests
         {
             using (new Arbeitsplatz())
             {
-                MainForm fenster = Intern.ZeigeHauptfenster();
-                try
+                Intern.MitHauptfenster(fenster =>
                 {
                     TextBox feld = Intern.Feld<TextBox>(fenster, "txtProblemBeschreibung");
                     float vorher = feld.Font.Size;
@@ -203,11 +172,7 @@ namespace MCall.Tests
                     Assert.Equal(150, Lesehilfe.Prozent);
                     Intern.Rufe(fenster, "OnKeyDown", new KeyEventArgs(Keys.Control | Keys.D0));
                     Assert.Equal(vorher, feld.Font.Size, 2);
-                }
-                finally
-                {
-                    Intern.Schliesse(fenster);
-                }
+                });
             }
         }
 

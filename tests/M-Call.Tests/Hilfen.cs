@@ -96,6 +96,20 @@ namespace MCall.Tests
             return fenster;
         }
 
+        /// <summary>Zeigt das Hauptfenster, prüft es und schließt es danach wirklich.</summary>
+        public static void MitHauptfenster(Action<MainForm> pruefe)
+        {
+            MainForm fenster = ZeigeHauptfenster();
+            try
+            {
+                pruefe(fenster);
+            }
+            finally
+            {
+                Schliesse(fenster);
+            }
+        }
+
         /// <summary>Schließt das Hauptfenster wirklich, statt es in den Infobereich zu legen.</summary>
         public static void Schliesse(MainForm fenster)
         {
