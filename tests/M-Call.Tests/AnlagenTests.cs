@@ -5,6 +5,7 @@ using System.Linq;
 using System.Security.Cryptography;
 using System.Text;
 using System.Windows.Forms;
+using M_Tools;
 using MCall.Forms;
 using MCall.Models;
 using MCall.Services;
@@ -66,6 +67,32 @@ namespace MCall.Tests
                     verwaltung.Close();
                     verwaltung.Dispose();
                     Intern.Schliesse(fenster);
+                }
+            }
+        }
+
+        [Fact]
+        public void NachEinerMeldung_LaedtDieVerwaltungWeiterNeu()
+        {
+            using (var platz = new Arbeitsplatz())
+            using (var schliesser = new Timer { Interval = 300 })
+            {
+                var anderer = new AnlagenRepository(platz.Einstellungen);
+                anderer.SpeichereAnlagen(Liste(new Anlage("A-1")));
+                using (var verwaltung = new AnlagenVerwaltungForm(new AnlagenRepository(platz.Einstellungen)))
+                {
+                    verwaltung.Show();
+                    // Niemand klickt unter Xvfb: der Zeitgeber schließt die Meldung.
+                    schliesser.Tick += (s, e) =>
+                    {
+                        foreach (Form offen in Application.OpenForms.Cast<Form>().Where(f => f.Text == "Meldung").ToList()) offen.Close();
+                    };
+                    schliesser.Start();
+                    Meldung.Zeige(verwaltung, "Gespeichert.", "Meldung", MessageBoxButtons.OK, MessageBoxIcon.Information);
+
+                    anderer.SpeichereAnlagen(Liste(new Anlage("A-1"), new Anlage("Z-9")));
+                    Assert.True(Intern.Warte(() => Intern.Feld<ListView>(verwaltung, "lstAnlagen").Items.Count == 2));
+                    verwaltung.Close();
                 }
             }
         }
