@@ -15,12 +15,16 @@ namespace M_Tools
         /// <summary>Meldet jede Änderung der Stufe.</summary>
         public static event EventHandler Geaendert;
 
+        /// <summary>Skaliert die angemeldeten Fenster, bevor <see cref="Geaendert"/> die Änderung meldet.</summary>
+        internal static event EventHandler Skalieren;
+
         /// <summary>Stellt die nächstgelegene Stufe ein.</summary>
         public static void Setze(int prozent)
         {
             int stufe = Stufen.OrderBy(s => Math.Abs(s - prozent)).First();
             if (stufe == Prozent) return;
             Prozent = stufe;
+            Skalieren?.Invoke(null, EventArgs.Empty);
             Geaendert?.Invoke(null, EventArgs.Empty);
         }
 

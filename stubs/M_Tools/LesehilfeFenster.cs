@@ -2,6 +2,7 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
+using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Windows.Forms;
 
@@ -20,6 +21,8 @@ namespace M_Tools
         {
             public float Faktor = 1f;
             public bool Geladen;
+            public Size Grundgroesse;
+            public Size Gesetzt;
         }
 
         private static readonly ConditionalWeakTable<Form, Zustand> Angemeldet = new ConditionalWeakTable<Form, Zustand>();
@@ -33,11 +36,15 @@ namespace M_Tools
             {
                 zustand.Geladen = true;
                 Skaliere(fenster, zustand);
+                var steuerelemente = new List<KeyValuePair<Control, Font>>();
+                Sammle(fenster, steuerelemente);
+                foreach (ScrollableControl flaeche in steuerelemente.Select(e => e.Key).OfType<ScrollableControl>().Where(f => f.AutoScroll))
+                    FolgeKindern(flaeche);
             };
-            Lesehilfe.Geaendert += folgen;
+            Lesehilfe.Skalieren += folgen;
             fenster.FormClosed += (s, e) =>
             {
-                Lesehilfe.Geaendert -= folgen;
+                Lesehilfe.Skalieren -= folgen;
                 Angemeldet.Remove(fenster);
             };
             fenster.KeyPreview = true;
@@ -72,18 +79,87 @@ namespace M_Tools
             // hat danach schon die neue und bleibt unberührt.
             var schriften = new List<KeyValuePair<Control, Font>>();
             Sammle(fenster, schriften);
+
+            // Mono misst die Anker an der ganzen Scrollfläche samt ihrem alten Inhalt und ließ die Kinder
+            // beim Verkleinern doppelt schrumpfen. Ohne AutoScroll misst es am sichtbaren Bereich; die
+            // Fläche scrollt erst wieder, wenn alles neu angeordnet ist.
+            List<Control> alle = schriften.Select(e => e.Key).ToList();
+            var flaechen = alle.OfType<ScrollableControl>().Where(f => f.AutoScroll).ToList();
+            foreach (ScrollableControl flaeche in flaechen) flaeche.AutoScroll = false;
+            // Mindestgrößen skaliert Mono nicht mit: Sie gelten erst wieder nach dem Skalieren.
+            var mindestgroessen = alle.Where(c => !c.MinimumSize.IsEmpty).ToDictionary(c => c, c => c.MinimumSize);
+            foreach (Control steuerelement in mindestgroessen.Keys) steuerelement.MinimumSize = Size.Empty;
+
+            // Hat niemand die Größe des Fensters geändert, bekommt es die, die es frisch bei dieser Stufe
+            // hätte: Schritt für Schritt gerundet wiche es um Pixel ab, und Scrollflächen liefen über.
+            // Ein Fenster mit AutoSize bemisst sich selbst.
+            if (zustand.Grundgroesse.IsEmpty) zustand.Grundgroesse = fenster.ClientSize;
+            Size groesse = zustand.Gesetzt.IsEmpty || fenster.ClientSize == zustand.Gesetzt
+                ? Skaliert(zustand.Grundgroesse, ziel)
+                : Skaliert(fenster.ClientSize, relativ);
+            Point ort = fenster.Location;
+            fenster.Scale(new SizeF(relativ, relativ));
+            if (fenster.WindowState == FormWindowState.Normal)
+            {
+                if (!fenster.AutoSize) fenster.ClientSize = groesse;
+                fenster.Location = ort;
+            }
+
+            // Die Schrift erst nach dem Skalieren: So ändert sich die Breite jedes Elements nur einmal.
+            // Mono meldet Zwischengrößen vom X-Server später nach, und ein Kombinationsfeld behielte
+            // sonst mitunter die Breite der alten Stufe.
             foreach (KeyValuePair<Control, Font> eintrag in schriften)
             {
                 Font alt = eintrag.Value;
                 if (eintrag.Key.Font.Equals(alt))
                     eintrag.Key.Font = new Font(alt.FontFamily, alt.Size * relativ, alt.Style, alt.Unit, alt.GdiCharSet);
             }
-
-            Point ort = fenster.Location;
-            fenster.Scale(new SizeF(relativ, relativ));
-            if (fenster.WindowState == FormWindowState.Normal) fenster.Location = ort;
+            foreach (KeyValuePair<Control, Size> eintrag in mindestgroessen)
+            {
+                // Der Fensterrahmen wächst nicht mit.
+                Size rahmen = eintrag.Key == fenster ? fenster.Size - fenster.ClientSize : Size.Empty;
+                eintrag.Key.MinimumSize = Skaliert(eintrag.Value - rahmen, relativ) + rahmen;
+            }
+            // Ein DateTimePicker behält die Textfelder seiner ersten Zeichnung, bis sein Format neu gesetzt wird.
+            foreach (DateTimePicker auswahl in alle.OfType<DateTimePicker>())
+            {
+                string format = auswahl.CustomFormat;
+                auswahl.CustomFormat = null;
+                auswahl.CustomFormat = format;
+            }
             fenster.ResumeLayout(true);
+
+            foreach (ScrollableControl flaeche in flaechen)
+            {
+                flaeche.AutoScrollMinSize = Skaliert(flaeche.AutoScrollMinSize, relativ);
+                flaeche.AutoScroll = true;
+            }
+            zustand.Gesetzt = fenster.ClientSize;
         }
+
+        /// <summary>
+        /// Mono misst eine Scrollfläche, bevor es ihre Kinder anordnet, und meldet Zwischengrößen der
+        /// Kinder vom X-Server später nach. Danach bliebe die Fläche um diese Pixel zu groß und zeigte
+        /// Bildlaufleisten; deshalb wird sie nach jeder Größenänderung eines Kindes neu angeordnet.
+        /// </summary>
+        private static void FolgeKindern(ScrollableControl flaeche)
+        {
+            bool angestossen = false;
+            EventHandler neuAnordnen = (s, e) =>
+            {
+                if (angestossen || !flaeche.IsHandleCreated) return;
+                angestossen = true;
+                flaeche.BeginInvoke(new Action(() =>
+                {
+                    angestossen = false;
+                    if (!flaeche.IsDisposed) flaeche.PerformLayout();
+                }));
+            };
+            foreach (Control kind in flaeche.Controls) kind.SizeChanged += neuAnordnen;
+        }
+
+        private static Size Skaliert(Size groesse, float faktor) =>
+            new Size((int)Math.Round(groesse.Width * faktor), (int)Math.Round(groesse.Height * faktor));
 
         private static void Sammle(Control steuerelement, List<KeyValuePair<Control, Font>> schriften)
         {

@@ -162,17 +162,42 @@ namespace MCall.Tests
                     TextBox feld = Intern.Feld<TextBox>(fenster, "txtProblemBeschreibung");
                     float vorher = feld.Font.Size;
                     int breite = feld.Width;
+                    Control[] teile = new[] { "groupBoxProblem", "cmbAnlageInGarantie", "chkVerrechenbar", "dtpUhrzeitBis" }
+                        .Select(name => Intern.Feld<Control>(fenster, name)).ToArray();
+                    Rectangle[] lage = teile.Select(t => t.Bounds).ToArray();
+                    DateTimePicker[] zeiten = new[] { "dtpDatum", "dtpUhrzeitVon", "dtpUhrzeitBis" }
+                        .Select(name => Intern.Feld<DateTimePicker>(fenster, name)).ToArray();
+                    Assert.All(zeiten, z => Assert.True(ZeigtText(z), z.Name));
 
-                    Lesehilfe.Setze(130);
-                    Assert.Equal(vorher * 1.3f, feld.Font.Size, 2);
+                    Intern.Rufe(fenster, "OnKeyDown", new KeyEventArgs(Keys.Control | Keys.Oemplus));
+                    Intern.Rufe(fenster, "OnKeyDown", new KeyEventArgs(Keys.Control | Keys.Oemplus));
+                    Assert.Equal(vorher * 1.3f, feld.Font.Size, 0.01f);
                     Assert.True(feld.Width > breite);
                     Assert.Equal(130, new SettingsService().Schriftgroesse);
+                    Assert.All(zeiten, z => Assert.True(ZeigtText(z), z.Name));
 
                     Intern.Rufe(fenster, "OnKeyDown", new KeyEventArgs(Keys.Control | Keys.Oemplus));
                     Assert.Equal(150, Lesehilfe.Prozent);
                     Intern.Rufe(fenster, "OnKeyDown", new KeyEventArgs(Keys.Control | Keys.D0));
                     Assert.Equal(vorher, feld.Font.Size, 2);
+                    for (int i = 0; i < teile.Length; i++)
+                        Assert.True(Math.Abs(teile[i].Left - lage[i].Left) <= 2 && Math.Abs(teile[i].Top - lage[i].Top) <= 2
+                            && Math.Abs(teile[i].Width - lage[i].Width) <= 2 && Math.Abs(teile[i].Height - lage[i].Height) <= 2,
+                            teile[i].Name + ": " + lage[i] + " wurde " + teile[i].Bounds);
                 });
+            }
+        }
+
+        /// <summary>Zeichnet die Auswahl wie auf dem Bildschirm und sucht Schrift in ihrem Textfeld.</summary>
+        private static bool ZeigtText(DateTimePicker auswahl)
+        {
+            using (var bild = new Bitmap(auswahl.Width, auswahl.Height))
+            {
+                auswahl.DrawToBitmap(bild, new Rectangle(Point.Empty, auswahl.Size));
+                for (int x = 4; x < auswahl.Width / 2; x++)
+                    for (int y = 4; y < auswahl.Height - 4; y++)
+                        if (bild.GetPixel(x, y).GetBrightness() < 0.4f) return true;
+                return false;
             }
         }
 
