@@ -38,7 +38,7 @@ namespace M_Tools
                 Skaliere(fenster, zustand);
                 var steuerelemente = new List<KeyValuePair<Control, Font>>();
                 Sammle(fenster, steuerelemente);
-                foreach (ScrollableControl flaeche in steuerelemente.Select(e => e.Key).OfType<ScrollableControl>().Where(f => f.AutoScroll))
+                foreach (ScrollableControl flaeche in steuerelemente.Select(eintrag => eintrag.Key).OfType<ScrollableControl>().Where(f => f.AutoScroll))
                     FolgeKindern(flaeche);
             };
             Lesehilfe.Skalieren += folgen;
