@@ -171,7 +171,7 @@ namespace MCall.Tests
 
                     Intern.Rufe(fenster, "OnKeyDown", new KeyEventArgs(Keys.Control | Keys.Oemplus));
                     Intern.Rufe(fenster, "OnKeyDown", new KeyEventArgs(Keys.Control | Keys.Oemplus));
-                    Assert.Equal(vorher * 1.3f, feld.Font.Size, 0.01f);
+                    Assert.Equal(vorher * 1.3f, feld.Font.Size, 3);
                     Assert.True(feld.Width > breite);
                     Assert.Equal(130, new SettingsService().Schriftgroesse);
                     Assert.All(zeiten, z => Assert.True(ZeigtText(z), z.Name));
