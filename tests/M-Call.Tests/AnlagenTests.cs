@@ -160,7 +160,19 @@ namespace MCall.Tests
             {
                 dialog.Show();
                 Intern.Feld<TextBox>(dialog, "txtName").Text = "  A-1 ";
-                Intern.Feld<TextBox>(dialog, "txtHinweisText").Text = "Nur mit Ticket.";
+                TextBox hinweis = Intern.Feld<TextBox>(dialog, "txtHinweisText");
+                hinweis.Text = "Nur mit Ticket.";
+                hinweis.Select(hinweis.TextLength, 0);
+                // Enter wie aus der Nachrichtenschleife: erst die Dialogtasten, dann das Feld selbst.
+                var taste = Message.Create(hinweis.Handle, 0x0100, (IntPtr)Keys.Return, IntPtr.Zero);
+                if (!hinweis.PreProcessMessage(ref taste))
+                {
+                    Intern.Rufe(hinweis, "WndProc", taste);
+                    Intern.Rufe(hinweis, "WndProc", Message.Create(hinweis.Handle, 0x0102, (IntPtr)'\r', IntPtr.Zero));
+                }
+                Application.DoEvents();
+                Assert.Equal(DialogResult.None, dialog.DialogResult);
+                Assert.Contains("\n", hinweis.Text);
                 Intern.Feld<ModernButton>(dialog, "btnOk").PerformClick();
                 Assert.Equal(DialogResult.OK, dialog.DialogResult);
                 Assert.Equal("A-1=Hinweis:Nur mit Ticket.", Zeilen(new[] { dialog.Ergebnis }));
@@ -173,12 +185,13 @@ namespace MCall.Tests
             using (var platz = new Arbeitsplatz())
             {
                 var repository = new AnlagenRepository(platz.Einstellungen);
-                repository.SpeichereAnlagen(Liste(new Anlage("b-2", "Achtung", "Mit; \"Zeichen\""), new Anlage("A-1"), new Anlage("B-2")));
+                repository.SpeichereAnlagen(Liste(new Anlage("b-2", "Achtung", "Mit; \"Zeichen\""), new Anlage("A-1"), new Anlage("B-2"),
+                    new Anlage("C-3", "Achtung", "Erste Zeile\r\nzweite Zeile")));
 
                 byte[] roh = File.ReadAllBytes(platz.AnlagenPfad);
                 Assert.Equal("MCA2", Encoding.ASCII.GetString(roh, 0, 4));
                 Assert.DoesNotContain("Achtung", Encoding.UTF8.GetString(roh));
-                Assert.Equal("A-1=:|b-2=Achtung:Mit; \"Zeichen\"", Zeilen(new AnlagenRepository(platz.Einstellungen).LadeAnlagen()));
+                Assert.Equal("A-1=:|b-2=Achtung:Mit; \"Zeichen\"|C-3=Achtung:Erste Zeile\r\nzweite Zeile", Zeilen(new AnlagenRepository(platz.Einstellungen).LadeAnlagen()));
             }
         }
 

@@ -47,6 +47,7 @@ namespace MCall.Tests
                     UhrzeitVon = new DateTime(2026, 12, 10, 9, 5, 0),
                     UhrzeitBis = new DateTime(2026, 12, 10, 9, 17, 30),
                     ProblemBeschreibung = "Sagt \"Hallo\"",
+                    Loesung = "Neu gestartet\r\nund geprüft",
                     Verrechenbar = true
                 });
                 File.AppendAllText(platz.CsvPfad,
@@ -59,6 +60,7 @@ namespace MCall.Tests
                 Assert.Equal(new DateTime(2026, 12, 10), eintraege[0].Datum);
                 Assert.Equal(new TimeSpan(9, 17, 30), eintraege[0].UhrzeitBis.Value.TimeOfDay);
                 Assert.Equal("Sagt \"Hallo\"", eintraege[0].ProblemBeschreibung);
+                Assert.Equal("Neu gestartet\r\nund geprüft", eintraege[0].Loesung);
                 Assert.True(eintraege[0].Verrechenbar);
                 Assert.Equal(new DateTime(2026, 1, 3), eintraege[1].Datum);
                 Assert.Null(eintraege[1].UhrzeitBis);

@@ -177,6 +177,7 @@ namespace MCall.Forms
             this.txtHinweisText.Size = new System.Drawing.Size(452, 72);
             this.txtHinweisText.Anchor = AnchorStyles.Top | AnchorStyles.Bottom | AnchorStyles.Left | AnchorStyles.Right;
             this.txtHinweisText.Multiline = true;
+            this.txtHinweisText.AcceptsReturn = true;
             this.txtHinweisText.ScrollBars = ScrollBars.Vertical;
             this.txtHinweisText.MaxLength = 500;
 

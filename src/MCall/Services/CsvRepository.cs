@@ -138,7 +138,7 @@ namespace MCall.Services
 
             try
             {
-                string[] lines = File.ReadAllLines(CsvDateiPfad, Encoding.UTF8);
+                string[] lines = TeileInDatensaetze(File.ReadAllText(CsvDateiPfad, Encoding.UTF8));
 
                 // Erste Zeile überspringen (Header)
                 for (int i = 1; i < lines.Length; i++)
@@ -436,6 +436,32 @@ namespace MCall.Services
             {
                 return null; // Bei Fehler Zeile überspringen
             }
+        }
+
+        /// <summary>
+        /// Zerlegt einen CSV-Text an den Zeilenumbrüchen außerhalb von Anführungszeichen.
+        /// Ein Umbruch in einem Feld in Anführungszeichen gehört zum Feld.
+        /// </summary>
+        internal static string[] TeileInDatensaetze(string text)
+        {
+            var datensaetze = new List<string>();
+            int anfang = 0;
+            bool inAnfuehrung = false;
+            for (int i = 0; i < text.Length; i++)
+            {
+                if (text[i] == '"')
+                {
+                    inAnfuehrung = !inAnfuehrung;
+                }
+                else if (text[i] == '\n' && !inAnfuehrung)
+                {
+                    datensaetze.Add(text.Substring(anfang, i - anfang).TrimEnd('\r'));
+                    anfang = i + 1;
+                }
+            }
+
+            datensaetze.Add(text.Substring(anfang).TrimEnd('\r'));
+            return datensaetze.ToArray();
         }
 
         private List<string> ParseCsvFields(string line)

@@ -749,7 +749,7 @@ namespace MCall.Services
                 return anlagen;
             }
 
-            string[] zeilen = text.Split(new[] { "\r\n", "\n" }, StringSplitOptions.None);
+            string[] zeilen = CsvRepository.TeileInDatensaetze(text);
             foreach (string zeile in zeilen)
             {
                 Anlage anlage = ZeileZuAnlage(zeile);
