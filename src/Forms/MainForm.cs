@@ -396,6 +396,7 @@ namespace MCall.Forms
             int d = extra - _hinweisVerschiebung;
             if (d != 0)
             {
+                _inhalt.AutoScroll = false;  // Mono misst die Anker sonst an der Scrollfläche, und die untere Gruppe wüchse bei jedem Hinweis
                 foreach (Control c in _inhalt.Controls)
                     if (c != pnlAnlagenHinweis && c.Dock == DockStyle.None)
                         c.Top += d;
@@ -407,6 +408,7 @@ namespace MCall.Forms
             _inhalt.AutoScrollMinSize = new Size(
                 LesehilfeFenster.Mass(this, _designClientSize.Width),
                 LesehilfeFenster.Mass(this, _designClientSize.Height) + ext);
+            _inhalt.AutoScroll = true;
             ResumeLayout();
         }
 

@@ -141,6 +141,8 @@ namespace M_Tools
         /// Mono misst eine Scrollfläche, bevor es ihre Kinder anordnet, und meldet Zwischengrößen der
         /// Kinder vom X-Server später nach. Danach bliebe die Fläche um diese Pixel zu groß und zeigte
         /// Bildlaufleisten; deshalb wird sie nach jeder Größenänderung eines Kindes neu angeordnet.
+        /// Was dieses Anordnen selbst an den Kindern ändert, stößt kein weiteres an: Mono misst die
+        /// Anker an der ganzen Scrollfläche, ein unten verankertes Kind wüchse sonst ohne Ende.
         /// </summary>
         private static void FolgeKindern(ScrollableControl flaeche)
         {
@@ -151,8 +153,8 @@ namespace M_Tools
                 angestossen = true;
                 flaeche.BeginInvoke(new Action(() =>
                 {
-                    angestossen = false;
                     if (!flaeche.IsDisposed) flaeche.PerformLayout();
+                    angestossen = false;
                 }));
             };
             foreach (Control kind in flaeche.Controls) kind.SizeChanged += neuAnordnen;

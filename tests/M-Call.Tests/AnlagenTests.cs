@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Security.Cryptography;
@@ -27,11 +28,11 @@ namespace MCall.Tests
             using (var platz = new Arbeitsplatz())
             {
                 new AnlagenRepository(platz.Einstellungen).SpeichereAnlagen(Liste(
-                    new Anlage("B-2"), new Anlage("A-1", "Ticket erforderlich", "Erst Ticket anlegen.")));
+                    new Anlage("B-2"), new Anlage("A-1", "Ticket erforderlich", "Erst Ticket anlegen."), new Anlage("C-3", "Achtung", "Zwei\r\nZeilen")));
                 Intern.MitHauptfenster(fenster =>
                 {
                     ComboBox auswahl = Intern.Feld<ComboBox>(fenster, "cmbAnlagenNr");
-                    Assert.Equal(new object[] { "A-1", "B-2" }, auswahl.Items.Cast<object>().ToArray());
+                    Assert.Equal(new object[] { "A-1", "B-2", "C-3" }, auswahl.Items.Cast<object>().ToArray());
 
                     auswahl.Text = "a-1";
                     Assert.True(Intern.Feld<Panel>(fenster, "pnlAnlagenHinweis").Visible);
@@ -40,6 +41,15 @@ namespace MCall.Tests
                     auswahl.Text = "Neukunde 7";
                     Assert.False(Intern.Feld<Panel>(fenster, "pnlAnlagenHinweis").Visible);
                     Assert.Equal("Neukunde 7", auswahl.Text);
+
+                    // Ein zweizeiliger Hinweis schiebt das Formular nach unten und wieder zurück.
+                    GroupBox problem = Intern.Feld<GroupBox>(fenster, "groupBoxProblem");
+                    Rectangle vorher = problem.Bounds;
+                    auswahl.Text = "C-3";
+                    Assert.True(Intern.Feld<Panel>(fenster, "pnlAnlagenHinweis").Visible);
+                    Assert.True(problem.Top > vorher.Top);
+                    auswahl.Text = "Neukunde 8";
+                    Assert.Equal(vorher, problem.Bounds);
                 });
             }
         }
