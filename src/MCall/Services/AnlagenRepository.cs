@@ -130,15 +130,15 @@ namespace MCall.Services
             IEnumerable<Anlage> deine, Func<AnlagenAbgleichErgebnis, List<Anlage>> beiKonflikt)
         {
             string pfad = AnlagenDateiPfad;
-            byte[] letztenBag = null;
-            List<Anlage> aufgelistet = null;
+            byte[] rohdatenBeiKonflikt = null;
+            List<Anlage> entschieden = null;
             do
             {
                 AnlagenAbgleichErgebnis ergebnis;
                 using (Anlagensperre sperre = Sperren(pfad))
                 {
-                    byte[] jetztige = sperre.AnOrt ? sperre.Lies() : File.Exists(pfad) ? LeseRohdatenMitWiederholung(pfad) : null;
-                    List<Anlage> jetzige = AnlagenAusRohdaten(jetztige);
+                    byte[] jetzigeRohdaten = sperre.AnOrt ? sperre.Lies() : File.Exists(pfad) ? LeseRohdatenMitWiederholung(pfad) : null;
+                    List<Anlage> jetzige = AnlagenAusRohdaten(jetzigeRohdaten);
 
                     // Ist die Datei noch so, wie ich sie verstanden habe, ist mein Bild das richtige.
                     AnlagenAbgleichErgebnis vorlaeufig;
@@ -152,11 +152,11 @@ namespace MCall.Services
                     }
 
                     if (vorlaeufig.Konflikte.Count == 0
-                        || (aufgelistet != null && GleicheBytes(jetztige, letztenBag)))
+                        || (entschieden != null && GleicheBytes(jetzigeRohdaten, rohdatenBeiKonflikt)))
                     {
-                        if (aufgelistet != null && vorlaeufig.Konflikte.Count > 0)
+                        if (entschieden != null && vorlaeufig.Konflikte.Count > 0)
                         {
-                            vorlaeufig.Anlagen = aufgelistet;
+                            vorlaeufig.Anlagen = entschieden;
                         }
                         if (sperre.AnOrt)
                         {
@@ -169,13 +169,13 @@ namespace MCall.Services
                         return vorlaeufig;
                     }
 
-                    letztenBag = jetztige;
+                    rohdatenBeiKonflikt = jetzigeRohdaten;
                     ergebnis = vorlaeufig;
                 }
 
-                aufgelistet = beiKonflikt != null ? beiKonflikt(ergebnis) : null;
+                entschieden = beiKonflikt != null ? beiKonflikt(ergebnis) : null;
             }
-            while (aufgelistet != null);
+            while (entschieden != null);
 
             return null;
         }
@@ -354,22 +354,22 @@ namespace MCall.Services
         private static byte[] LiesGanz(FileStream datei)
         {
             datei.Position = 0;
-            byte[] bag = new byte[datei.Length];
+            byte[] inhalt = new byte[datei.Length];
             int gelesen = 0;
-            while (gelesen < bag.Length)
+            while (gelesen < inhalt.Length)
             {
-                int n = datei.Read(bag, gelesen, bag.Length - gelesen);
+                int n = datei.Read(inhalt, gelesen, inhalt.Length - gelesen);
                 if (n == 0)
                 {
                     break;
                 }
                 gelesen += n;
             }
-            if (gelesen < bag.Length)
+            if (gelesen < inhalt.Length)
             {
-                Array.Resize(ref bag, gelesen);
+                Array.Resize(ref inhalt, gelesen);
             }
-            return bag;
+            return inhalt;
         }
 
         private static bool SchreibschutzEntfernen(string pfad)
@@ -770,7 +770,7 @@ namespace MCall.Services
         private static void SchreibeMitWiederholung(string pfad, byte[] daten)
         {
             Exception letzteException = null;
-            bool schreibgeschuetzteGeschrieben = false;
+            bool tempGeschrieben = false;
 
             // Schreibschutz vor dem ersten Zugriff entfernen.
             bool istSchreibgeschuetzt = !SchreibschutzEntfernen(pfad);
@@ -795,10 +795,10 @@ namespace MCall.Services
                 try
                 {
                     // Die temporäre Datei nur einmal schreiben; weitere Versuche ersetzen mit derselben.
-                    if (!schreibgeschuetzteGeschrieben)
+                    if (!tempGeschrieben)
                     {
                         File.WriteAllBytes(tempPfad, daten);
-                        schreibgeschuetzteGeschrieben = true;
+                        tempGeschrieben = true;
                     }
 
                     if (File.Exists(pfad))
@@ -877,7 +877,7 @@ namespace MCall.Services
             else if (letzteException is UnauthorizedAccessException)
             {
                 grund = istSchreibgeschuetzt ? AnlagenDateiFehler.Schreibgeschuetzt
-                    : schreibgeschuetzteGeschrieben ? AnlagenDateiFehler.KeinRechtAnDatei
+                    : tempGeschrieben ? AnlagenDateiFehler.KeinRechtAnDatei
                     : AnlagenDateiFehler.KeinRechtImOrdner;
             }
             else
