@@ -50,9 +50,9 @@ namespace MCall.Forms
 
             // Knöpfe neu ausrichten, sobald das Fenster gezeigt wird oder sich die Lesehilfe ändert.
             Shown += delegate { KnoepfeAusrichten(); };
-            EventHandler reihenStufe = delegate { if (Visible) { KnoepfeAusrichten(); } };
-            Lesehilfe.Geaendert += reihenStufe;
-            FormClosed += delegate { Lesehilfe.Geaendert -= reihenStufe; };
+            EventHandler neuAusrichten = delegate { if (Visible) { KnoepfeAusrichten(); } };
+            Lesehilfe.Geaendert += neuAusrichten;
+            FormClosed += delegate { Lesehilfe.Geaendert -= neuAusrichten; };
             LesehilfeFenster.Anmelden(this);
 
             _tipps.SetToolTip(lblName, "Name der Anlage, wie er in der Auswahl im Hauptfenster erscheint.");

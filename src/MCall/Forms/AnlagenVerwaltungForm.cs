@@ -42,12 +42,12 @@ namespace MCall.Forms
             btnSchliessen.Symbol = "dismiss";
             Shown += (s, e) => OrdneSchaltflaechen();
 
-            EventHandler bestandAngepasst = (s, e) =>
+            EventHandler neuOrdnen = (s, e) =>
             {
                 if (Visible) OrdneSchaltflaechen();
             };
-            Lesehilfe.Geaendert += bestandAngepasst;
-            FormClosed += (s, e) => Lesehilfe.Geaendert -= bestandAngepasst;
+            Lesehilfe.Geaendert += neuOrdnen;
+            FormClosed += (s, e) => Lesehilfe.Geaendert -= neuOrdnen;
             CancelButton = btnSchliessen;
             Farbschema.Ausnehmen(lblLeer);
             LesehilfeFenster.Anmelden(this);

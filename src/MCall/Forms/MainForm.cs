@@ -110,9 +110,9 @@ namespace MCall.Forms
 
         private void BaueInhaltsflaeche()
         {
-            Control[] fuszeilenknoepfe = { btnStart, btnStop, btnSpeichern, btnNeuerEintrag, btnCsvOeffnen };
+            Control[] fusszeilenknoepfe = { btnStart, btnStop, btnSpeichern, btnNeuerEintrag, btnCsvOeffnen };
             int unten = groupBoxProblem.Bottom;
-            int fuszeileHoehe = statusStrip1.Top - unten;
+            int fusszeileHoehe = statusStrip1.Top - unten;
             _randRechts = ClientSize.Width - groupBoxProblem.Right;
             _designClientSize = new Size(ClientSize.Width, unten);
 
@@ -121,15 +121,15 @@ namespace MCall.Forms
             _knopfleiste = new Panel
             {
                 Name = "pnlKnopfleiste",
-                Bounds = new Rectangle(0, unten, ClientSize.Width, fuszeileHoehe),
+                Bounds = new Rectangle(0, unten, ClientSize.Width, fusszeileHoehe),
                 TabIndex = 1
             };
-            foreach (Control fw in fuszeilenknoepfe)
+            foreach (Control knopf in fusszeilenknoepfe)
             {
-                fw.Anchor = AnchorStyles.Top | AnchorStyles.Left;
-                fw.Top -= unten;
+                knopf.Anchor = AnchorStyles.Top | AnchorStyles.Left;
+                knopf.Top -= unten;
             }
-            _knopfleiste.Controls.AddRange(fuszeilenknoepfe);
+            _knopfleiste.Controls.AddRange(fusszeilenknoepfe);
             _knopfleiste.Dock = DockStyle.Bottom;
 
             _inhalt = new Panel
@@ -876,9 +876,9 @@ namespace MCall.Forms
 
             // Knöpfe beim Anzeigen und bei jeder Änderung der Schriftgröße auf gemeinsame Breite bringen.
             Shown += (s, e) => Ausdehnen();
-            EventHandler reiheStufe = (s, e) => { if (Visible) Ausdehnen(); };
-            Lesehilfe.Geaendert += reiheStufe;
-            FormClosed += (s, e) => Lesehilfe.Geaendert -= reiheStufe;
+            EventHandler neuAusdehnen = (s, e) => { if (Visible) Ausdehnen(); };
+            Lesehilfe.Geaendert += neuAusdehnen;
+            FormClosed += (s, e) => Lesehilfe.Geaendert -= neuAusdehnen;
 
             // Fußzeile
             statusStrip1.BackColor = Color.FromArgb(227, 242, 253);
@@ -915,16 +915,16 @@ namespace MCall.Forms
         {
             if (picProgrammsymbol == null) return;
             int groesse = LesehilfeFenster.Mass(this, 36);
-            int groesseMarke = LesehilfeFenster.Mass(this, 8);
-            int groesseName = LesehilfeFenster.Mass(this, 20);
+            int abstandSymbol = LesehilfeFenster.Mass(this, 8);
+            int abstandZahnrad = LesehilfeFenster.Mass(this, 20);
             int mitte = btnStart.Top + btnStart.Height / 2;
-            int rechts = btnZahnrad.Left - groesseName;
+            int rechts = btnZahnrad.Left - abstandZahnrad;
             lblProgrammname.Location = new Point(rechts - lblProgrammname.Width,
                 mitte - lblProgrammname.Height / 2);
-            int links = rechts - lblProgrammname.Width - groesseMarke - groesse;
+            int links = rechts - lblProgrammname.Width - abstandSymbol - groesse;
             lblProgrammname.Visible = links >= frei;
             if (!lblProgrammname.Visible)
-                links = btnZahnrad.Left - groesseName - groesse;
+                links = btnZahnrad.Left - abstandZahnrad - groesse;
             picProgrammsymbol.SetBounds(links, mitte - groesse / 2, groesse, groesse);
             picProgrammsymbol.Visible = links >= frei;
         }

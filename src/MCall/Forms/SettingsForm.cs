@@ -64,10 +64,10 @@ namespace MCall.Forms
             }
             // Knöpfe nach dem Anzeigen und bei jeder Änderung der
             // Schriftgröße neu reihen.
-            Shown += (s, e) => Lesereihen();
-            EventHandler reihenStufe = (s, e) => { if (Visible) Lesereihen(); };
-            Lesehilfe.Geaendert += reihenStufe;
-            FormClosed += (s, e) => Lesehilfe.Geaendert -= reihenStufe;
+            Shown += (s, e) => KnoepfeAusrichten();
+            EventHandler neuAusrichten = (s, e) => { if (Visible) KnoepfeAusrichten(); };
+            Lesehilfe.Geaendert += neuAusrichten;
+            FormClosed += (s, e) => Lesehilfe.Geaendert -= neuAusrichten;
             CancelButton = btnCancel;
 
             M_Tools.LesehilfeFenster.Anmelden(this);
@@ -93,8 +93,8 @@ namespace MCall.Forms
         private void BaueSchriftgroesse()
         {
             // Maße skalieren mit der Schrift.
-            float dpi = CurrentAutoScaleDimensions.Height / 13f;
-            Func<int, int> s = wert => (int)Math.Round(wert * dpi);
+            float faktor = CurrentAutoScaleDimensions.Height / 13f;
+            Func<int, int> s = wert => (int)Math.Round(wert * faktor);
 
             int nach = s(48);
             foreach (Control c in new Control[] { lblCsvFile, txtCsvFilePath, btnBrowseCsvFile })
@@ -795,7 +795,7 @@ namespace MCall.Forms
         /// Reiht Speichern und Abbrechen rechts, mit einem Abstand, der
         /// mit der Schriftgröße wächst.
         /// </summary>
-        private void Lesereihen()
+        private void KnoepfeAusrichten()
         {
             M_Tools.Knopfstil.ReiheRechts(M_Tools.LesehilfeFenster.Mass(this, 6), new ButtonBase[] { btnSave, btnCancel });
         }
