@@ -177,7 +177,7 @@ namespace MCall.Forms
         {
             var suche = txtSuche.Text?.Trim() ?? string.Empty;
             var sichtbar = string.IsNullOrEmpty(suche)
-                ? (IEnumerable<Anlage>)_anlagen
+                ? _anlagen
                 : _anlagen.Where(a =>
                     a.Name.IndexOf(suche, StringComparison.CurrentCultureIgnoreCase) >= 0 ||
                     (a.HinweisText ?? string.Empty).IndexOf(suche, StringComparison.CurrentCultureIgnoreCase) >= 0);
@@ -203,7 +203,7 @@ namespace MCall.Forms
 
             lblAnzahl.Text = string.IsNullOrEmpty(suche)
                 ? $"{_anlagen.Count} Anlagen"
-                : $"{sichtbareListe.Count()} von {_anlagen.Count} Anlagen";
+                : $"{sichtbareListe.Count} von {_anlagen.Count} Anlagen";
 
             AktualisiereSchaltflaechen();
         }

@@ -402,12 +402,11 @@ namespace MCall.Forms
                         c.Top += d;
                 _hinweisVerschiebung = extra;
             }
-            int ext = extra;
             _hinweisSichtbar = showHinweis;
             pnlAnlagenHinweis.Visible = showHinweis;
             _inhalt.AutoScrollMinSize = new Size(
                 LesehilfeFenster.Mass(this, _designClientSize.Width),
-                LesehilfeFenster.Mass(this, _designClientSize.Height) + ext);
+                LesehilfeFenster.Mass(this, _designClientSize.Height) + extra);
             _inhalt.AutoScroll = true;
             ResumeLayout();
         }

@@ -475,7 +475,6 @@ namespace MCall.Forms
 
         private void InitializeComponent()
         {
-            var resources = new System.ComponentModel.ComponentResourceManager(typeof(SettingsForm));
             this.lblUsername = new Label();
             this.txtUsername = new TextBox();
             this.chkMinimizeToTray = new CheckBox();
