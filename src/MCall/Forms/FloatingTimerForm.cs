@@ -129,9 +129,9 @@ namespace MCall.Forms
 
         private void ApplyTheme()
         {
-            BackColor = Color.FromArgb(227, 242, 253);
-            lblTimer.BackColor = Color.FromArgb(227, 242, 253);
-            lblTimer.ForeColor = Color.FromArgb(33, 150, 243);
+            BackColor = AppTheme.BackgroundVeryLightBlue;
+            lblTimer.BackColor = AppTheme.BackgroundVeryLightBlue;
+            lblTimer.ForeColor = AppTheme.ButtonPrimary;
             lblTimer.Font = new Font("Segoe UI", 14f, FontStyle.Bold);
 
             btnStop.Art = Knopfart.Gefahr;

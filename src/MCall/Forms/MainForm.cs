@@ -223,8 +223,8 @@ namespace MCall.Forms
             {
                 Text = "Spenden",
                 IsLink = true,
-                LinkColor = Color.FromArgb(33, 150, 243),
-                ActiveLinkColor = Color.FromArgb(13, 71, 161),
+                LinkColor = AppTheme.ButtonPrimary,
+                ActiveLinkColor = AppTheme.PrimaryBlueDark,
                 ToolTipText = "Freiwillige Unterstützung. Öffnet paypal.me/Spendenkonto im Browser."
             };
             spenden.Click += (s, e) => InfoForm.OeffneLink("https://paypal.me/Spendenkonto");
@@ -238,7 +238,7 @@ namespace MCall.Forms
             {
                 IsLink = true,
                 Visible = false,
-                LinkColor = Color.FromArgb(230, 126, 34),
+                LinkColor = AppTheme.WarningOrange,
                 ActiveLinkColor = Color.FromArgb(191, 96, 0)
             };
             ToolStripStatusLabel trennerNeueVersion = new ToolStripStatusLabel
@@ -266,7 +266,7 @@ namespace MCall.Forms
             {
                 Text = "Hilfe",
                 IsLink = true,
-                LinkColor = Color.FromArgb(33, 150, 243),
+                LinkColor = AppTheme.ButtonPrimary,
                 ToolTipText = "Öffnet die Hilfe mit allen Funktionen im Browser. Geht auch mit F1."
             };
             lnkHilfe.Click += (s, e) => OeffneHilfe();
@@ -804,9 +804,9 @@ namespace MCall.Forms
         private void ApplyTheme()
         {
             BackColor = Color.FromArgb(245, 249, 252);
-            groupBoxAnrufInfo.ForeColor = Color.FromArgb(33, 33, 33);
-            groupBoxMitarbeiter.ForeColor = Color.FromArgb(33, 33, 33);
-            groupBoxProblem.ForeColor = Color.FromArgb(33, 33, 33);
+            groupBoxAnrufInfo.ForeColor = AppTheme.TextDark;
+            groupBoxMitarbeiter.ForeColor = AppTheme.TextDark;
+            groupBoxProblem.ForeColor = AppTheme.TextDark;
 
             // Knöpfe: fette Schrift, Art und Symbol.
             foreach (var k in new[] { btnStart, btnStop, btnSpeichern, btnNeuerEintrag, btnCsvOeffnen })
@@ -880,12 +880,12 @@ namespace MCall.Forms
             FormClosed += (s, e) => Lesehilfe.Geaendert -= neuAusdehnen;
 
             // Fußzeile
-            statusStrip1.BackColor = Color.FromArgb(227, 242, 253);
-            lblStatus.ForeColor = Color.FromArgb(33, 33, 33);
-            lnkHomepage.LinkColor = Color.FromArgb(33, 150, 243);
-            lnkHomepage.ActiveLinkColor = Color.FromArgb(13, 71, 161);
-            lnkLoesungsanfrage.LinkColor = Color.FromArgb(33, 150, 243);
-            lnkLoesungsanfrage.ActiveLinkColor = Color.FromArgb(13, 71, 161);
+            statusStrip1.BackColor = AppTheme.BackgroundVeryLightBlue;
+            lblStatus.ForeColor = AppTheme.TextDark;
+            lnkHomepage.LinkColor = AppTheme.ButtonPrimary;
+            lnkHomepage.ActiveLinkColor = AppTheme.PrimaryBlueDark;
+            lnkLoesungsanfrage.LinkColor = AppTheme.ButtonPrimary;
+            lnkLoesungsanfrage.ActiveLinkColor = AppTheme.PrimaryBlueDark;
             lblSeparator.ForeColor = Color.FromArgb(189, 189, 189);
         }
 
@@ -1079,7 +1079,7 @@ namespace MCall.Forms
         private Color GetContrastColor(Color backgroundColor)
         {
             double luminance = (0.299 * backgroundColor.R + 0.587 * backgroundColor.G + 0.114 * backgroundColor.B) / 255;
-            return luminance > 0.5 ? Color.FromArgb(33, 33, 33) : Color.White;
+            return luminance > 0.5 ? AppTheme.TextDark : Color.White;
         }
 
         private void ShowFloatingTimer()
