@@ -20,7 +20,13 @@ namespace M_Tools
             {
                 fenster.StartPosition = FormStartPosition.Manual;
                 fenster.Bounds = lage;
-                if (maximiert && maximiertWiederherstellen) fenster.WindowState = FormWindowState.Maximized;
+                // Die gemerkte Größe gilt schon für die eingestellte Schriftstufe: Sie kommt nach dem
+                // Skalieren beim Laden (LesehilfeFenster) wieder, sonst wüchse sie bei jedem Start um die Stufe.
+                fenster.Load += (s, e) =>
+                {
+                    fenster.Bounds = lage;
+                    if (maximiert && maximiertWiederherstellen) fenster.WindowState = FormWindowState.Maximized;
+                };
             }
 
             // Die normale Lage wird mitgeschrieben, solange das Fenster weder maximiert

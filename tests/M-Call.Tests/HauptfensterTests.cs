@@ -136,6 +136,15 @@ namespace MCall.Tests
                     fenster.Close();
                     Assert.Equal("200;150;1000;700;0", new SettingsService().Fensterlage);
                 });
+
+                // Bei einer anderen Schriftstufe kommt die gemerkte Lage unverändert wieder.
+                new SettingsService().Schriftgroesse = 115;
+                Intern.MitHauptfenster(fenster =>
+                {
+                    Assert.Equal(new Rectangle(200, 150, 1000, 700), fenster.Bounds);
+                    fenster.Close();
+                    Assert.Equal("200;150;1000;700;0", new SettingsService().Fensterlage);
+                });
             }
         }
 
