@@ -151,6 +151,8 @@ namespace MCall.Tests
                 {
                     verwaltung.Show();
                     ListView liste = Intern.Feld<ListView>(verwaltung, "lstAnlagen");
+                    var tipps = Intern.Entsorgt(Intern.Feld<ToolTip>(verwaltung, "_tipps"));
+                    ContextMenuStrip menue = liste.ContextMenuStrip;
                     Assert.Equal(3, liste.Items.Count);
 
                     Intern.Feld<TextBox>(verwaltung, "txtSuche").Text = "ticket";
@@ -158,6 +160,9 @@ namespace MCall.Tests
                     Assert.Equal("1 von 3 Anlagen", Intern.Feld<Label>(verwaltung, "lblAnzahl").Text);
                     Assert.False(Intern.Feld<ModernButton>(verwaltung, "btnSpeichern").Enabled);
                     verwaltung.Close();
+                    verwaltung.Dispose();
+                    Assert.True(tipps());
+                    Assert.True(menue.IsDisposed);
                 }
             }
         }
@@ -169,6 +174,7 @@ namespace MCall.Tests
             using (var dialog = new AnlagenBearbeitenForm(null))
             {
                 dialog.Show();
+                var tipps = Intern.Entsorgt(Intern.Feld<ToolTip>(dialog, "_tipps"));
                 Intern.Feld<TextBox>(dialog, "txtName").Text = "  A-1 ";
                 TextBox hinweis = Intern.Feld<TextBox>(dialog, "txtHinweisText");
                 hinweis.Text = "Nur mit Ticket.";
@@ -186,6 +192,8 @@ namespace MCall.Tests
                 Intern.Feld<ModernButton>(dialog, "btnOk").PerformClick();
                 Assert.Equal(DialogResult.OK, dialog.DialogResult);
                 Assert.Equal("A-1=Hinweis:Nur mit Ticket.", Zeilen(new[] { dialog.Ergebnis }));
+                dialog.Dispose();
+                Assert.True(tipps());
             }
         }
 

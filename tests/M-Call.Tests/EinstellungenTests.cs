@@ -22,12 +22,15 @@ namespace MCall.Tests
                 using (var dialog = new SettingsForm(new SettingsService()))
                 {
                     dialog.Show();
+                    var tipps = Intern.Entsorgt(Intern.Feld<ToolTip>(dialog, "_tipps"));
                     Intern.Feld<TextBox>(dialog, "txtUsername").Text = " Bert ";
                     Intern.Feld<CheckBox>(dialog, "chkMinimizeToTray").Checked = false;
                     Intern.Feld<ComboBox>(dialog, "_cmbSchrift").SelectedItem = "115 %";
                     Intern.Feld<ModernButton>(dialog, "btnResetStartColor").PerformClick();
                     Intern.Feld<ModernButton>(dialog, "btnSave").PerformClick();
                     Assert.Equal(DialogResult.OK, dialog.DialogResult);
+                    dialog.Dispose();
+                    Assert.True(tipps());
                 }
 
                 var neu = new SettingsService();
@@ -106,12 +109,15 @@ namespace MCall.Tests
             using (var info = new InfoForm())
             {
                 info.Show();
+                var tipps = Intern.Entsorgt(Intern.Feld<ToolTip>(info, "_tipps"));
                 Func<Control, System.Collections.Generic.IEnumerable<Control>> alle = null;
                 alle = c => c.Controls.Cast<Control>().SelectMany(k => new[] { k }.Concat(alle(k)));
                 string[] texte = alle(info).Select(c => c.Text).ToArray();
                 foreach (string erwartet in new[] { "M-Call", "Version 5.0.0.0", "Copyright © Erika Muster 2026",
                     "https://www.werkzeugbau.example", "Lösungsanfrage stellen", "OK", "Spenden über PayPal" })
                     Assert.Contains(erwartet, texte);
+                info.Dispose();
+                Assert.True(tipps());
             }
         }
 

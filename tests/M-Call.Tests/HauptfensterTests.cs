@@ -84,6 +84,7 @@ namespace MCall.Tests
                 using (var zeitmesser = new FloatingTimerForm(DateTime.Now.AddSeconds(-65), null, () => geklickt = true, einstellungen))
                 {
                     zeitmesser.Show();
+                    var tipps = Intern.Entsorgt(Intern.Feld<ToolTip>(zeitmesser, "_tipps"));
                     Label zeit = zeitmesser.Controls.OfType<Label>().Single();
                     Assert.Equal("01:05", zeit.Text);
                     zeitmesser.StartzeitSetzen(DateTime.Now.AddHours(-1).AddMinutes(-2).AddSeconds(-3));
@@ -95,6 +96,8 @@ namespace MCall.Tests
 
                     zeitmesser.Location = new Point(300, 200);
                     zeitmesser.ForceClose();
+                    zeitmesser.Dispose();
+                    Assert.True(tipps());
                 }
                 var neu = new SettingsService();
                 Assert.Equal(300, neu.FloatingTimerX);

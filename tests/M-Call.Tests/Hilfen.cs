@@ -1,4 +1,5 @@
 using System;
+using System.ComponentModel;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -73,6 +74,14 @@ namespace MCall.Tests
 
         public static object Rufe(object objekt, string name, params object[] argumente) =>
             objekt.GetType().GetMethod(name, Privat).Invoke(objekt, argumente);
+
+        /// <summary>Sagt später, ob die Komponente inzwischen entsorgt ist, etwa mit ihrem Fenster.</summary>
+        public static Func<bool> Entsorgt(Component komponente)
+        {
+            bool entsorgt = false;
+            komponente.Disposed += (s, e) => entsorgt = true;
+            return () => entsorgt;
+        }
 
         /// <summary>Lässt die Fenster arbeiten, bis die Bedingung gilt oder die Zeit um ist.</summary>
         public static bool Warte(Func<bool> bedingung, int millisekunden = 15000)

@@ -64,6 +64,7 @@ namespace MCall.Forms
             _tipps.SetToolTip(lblErklaerung, "Wo der Hinweis später zu sehen ist.");
             _tipps.SetToolTip(btnOk, "Übernimmt die Angaben in die Liste. In die Datei geschrieben wird erst mit Speichern in der Anlagenverwaltung.");
             _tipps.SetToolTip(btnAbbrechen, "Schließt ohne zu übernehmen.");
+            Disposed += delegate { _tipps.Dispose(); };
 
 
             if (vorlage == null)

@@ -53,6 +53,7 @@ namespace MCall.Forms
             LesehilfeFenster.Anmelden(this);
 
             SetzeTooltips();
+            Disposed += (s, e) => _tipps.Dispose();
             BaueListenmenue();
 
             _beobachter = new AnlagenBeobachter(_anlagenRepository, this);
@@ -86,6 +87,7 @@ namespace MCall.Forms
             };
             lstAnlagen.ContextMenuStrip = menue;
             lblLeer.ContextMenuStrip = menue;
+            Disposed += (s, e) => menue.Dispose();
 
             lstAnlagen.MouseDown += (s, e) =>
             {

@@ -91,6 +91,7 @@ namespace MCall.Forms
             // Tooltips an der Zeitanzeige und am Stop-Knopf.
             _tipps.SetToolTip(lblTimer, "Dauer des laufenden Anrufs. Klick holt das Hauptfenster nach vorn.");
             _tipps.SetToolTip(btnStop, "Beendet die Zeitmessung und öffnet das Hauptfenster zum Speichern.");
+            Disposed += (s, e) => _tipps.Dispose();
         }
 
         private void RestoreWindowPosition()

@@ -208,6 +208,7 @@ namespace MCall.Forms
                 "Freiwillige Unterstützung. Öffnet paypal.me/Beispielname im Browser.");
             _tipps.SetToolTip(btnOk,
                 "Schließt das Fenster. Geht auch mit Esc.");
+            Disposed += (a, b) => _tipps.Dispose();
         }
 
         private static string GetAttribut<T>(Assembly assembly, Func<T, string> selektor, string fallback) where T : Attribute

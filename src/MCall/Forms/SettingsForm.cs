@@ -85,6 +85,7 @@ namespace MCall.Forms
             ApplyTheme();
             LoadSettings();
             SetzeTooltips();
+            Disposed += (s, e) => _tipps.Dispose();
         }
         /// <summary>
         /// Baut die Auswahl der Schriftgröße unten in die Gruppe Einstellungen.
