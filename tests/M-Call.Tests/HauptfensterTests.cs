@@ -65,11 +65,16 @@ namespace MCall.Tests
             {
                 Intern.MitHauptfenster(fenster =>
                 {
+                    Intern.Feld<ModernButton>(fenster, "btnStart").PerformClick();
                     Intern.Feld<TextBox>(fenster, "txtZusaetzlicheMA").Text = "Bert";
                     Intern.Feld<TextBox>(fenster, "txtUrsache").Text = "Kabel";
+                    // Ohne die Rückfrage, die unter Xvfb niemand beantwortet: weiter wie nach „Ja“.
+                    typeof(MainForm).GetField("_hasUnsavedChanges", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(fenster, false);
                     Intern.Feld<ModernButton>(fenster, "btnNeuerEintrag").PerformClick();
                     Assert.Equal(string.Empty, Intern.Feld<TextBox>(fenster, "txtZusaetzlicheMA").Text);
                     Assert.Equal(string.Empty, Intern.Feld<TextBox>(fenster, "txtUrsache").Text);
+                    // Der Zeitmesser des verworfenen Anrufs geht mit, wie bei Stop und Speichern.
+                    Assert.Null(Intern.Feld<FloatingTimerForm>(fenster, "_floatingTimer"));
                 });
             }
         }

@@ -584,6 +584,7 @@ namespace MCall.Forms
                     return;
             }
 
+            HideFloatingTimer();
             InitializeNewEntry();
         }
 
